@@ -1,0 +1,62 @@
+using System;
+using System.Data;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+
+/// <summary>
+/// 管理请求的处理程序
+/// </summary>
+public class IBVManagerHandler : IHttpHandler, System.Web.SessionState.IRequiresSessionState
+{
+    public IBVManagerHandler()
+    {
+    }
+    public bool IsReusable
+    {
+        get {
+            return false;
+        }
+    }
+
+    public void ProcessRequest(HttpContext context)
+    {
+        string recievedString=string.Empty;
+        if (context.Request["name"] != null)
+        {
+            recievedString = DecodeFromBase64String(context.Request["name"].ToString());
+        }
+        
+    }
+
+    /// <summary>
+    /// Base64解码
+    /// </summary>
+    /// <param name="code">the text to decode</param>
+    /// <returns>the decoded text</returns>
+    private string DecodeFromBase64String(string code)
+    {
+        if (string.IsNullOrEmpty(code))
+        {
+            return null;
+        }
+        byte[] decodeByte = Convert.FromBase64String(code);
+        return System.Text.Encoding.Default.GetString(decodeByte);
+    }
+}
+
+public enum DataExchangeCommand
+{
+    Del = 0,
+    Restore = 1,
+    Backup = 2,
+    UpdateDataExport = 3,
+    UpdateDataImport = 4,
+    CommentExport = 5,
+    CommentImport = 6,
+    RemarkExport=7,
+    RemarkImport=8,
+}
