@@ -23,7 +23,7 @@ public class InterChangeLogger
             {
                 m_Instance = new InterChangeLogger();
 
-                m_Instance.m_LogPath = System.IO.Path.Combine(DirectoryHelper.ServerPath, "Data\\Log\\InterChangeLog.xml");
+                m_Instance.m_LogPath = System.IO.Path.Combine(DirectoryHelper.ServerPath, "Data//Log//InterChangeLog.xml");
 
             }
             return m_Instance;
@@ -70,6 +70,6 @@ public class InterChangeLogger
 
     public string GetLoggerViewFile()
     {
-        return "Data\\Log\\InterChangeLog.xml";
+        return "Data//Log//InterChangeLog.xml";
     }
 }

@@ -293,7 +293,7 @@ public class SystemUpdateHelper
 
         }
         //删除此时的缓存数据文件
-        string dataDatPath = Path.Combine(DirectoryHelper.IBVPath, "App_Data\\"+DataExchangeKind.SystemExchange+"-" + "data.dat");
+        string dataDatPath = Path.Combine(DirectoryHelper.IBVPath, "App_Data//"+DataExchangeKind.SystemExchange+"-" + "data.dat");
         Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(dataDatPath);
     }
 

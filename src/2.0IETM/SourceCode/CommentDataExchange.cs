@@ -399,7 +399,7 @@ public class CommentDataExchange
         string path = XmlElementHelper.GetChildTextByName(ele, "Path");
         //验证身份是根据id和文件名来验证的需要去掉路径
         path = Path.GetFileName(path);
-        path = Path.Combine(DirectoryHelper.IBVPath, @"Comment\docs\" + path);
+        path = Path.Combine(DirectoryHelper.IBVPath, "Comment//docs//" + path);
         refAttach.Path = path;
 
         return refAttach;
@@ -580,7 +580,7 @@ public class CommentDataExchange
                     ibvDBHepler.ExecuteNonQuery(string.Format("delete from Crefs where  CID='{0}'", EscapeSql(id)));
                     ibvDBHepler.ExecuteNonQuery(string.Format("delete from Refcattachs where  CID='{0}'", EscapeSql(id)));
                     string files = dr["modelic"] + "-" + dr["sendid"] + "-" + dr["diyear"] + "-" + dr["seqnum"] + "-" + dr["ctype"];
-                    string attachPath = Path.Combine(DirectoryHelper.IBVPath, @"Comment\docs");
+                    string attachPath = Path.Combine(DirectoryHelper.IBVPath, "Comment//docs");
 
                     DirectoryInfo attDire = null;
 
@@ -727,7 +727,7 @@ public class CommentDataExchange
             ibvDBHepler.ExecuteNonQuery(strSql);
 
             //拷贝附件到Comment\docs目录下
-            string attDirectory = Path.Combine(DirectoryHelper.IBVPath, @"Comment\docs");
+            string attDirectory = Path.Combine(DirectoryHelper.IBVPath, "Comment//docs");
             if (!Directory.Exists(attDirectory))
             {
                 Directory.CreateDirectory(attDirectory);

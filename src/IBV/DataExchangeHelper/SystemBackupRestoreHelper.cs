@@ -161,7 +161,7 @@ public class SystemBackupHelper
     private void DeleteUserDate(string path)
     {
         DirectoryInfo di = new DirectoryInfo(path);
-        string dataPath = Path.Combine(di.FullName, "App_Data\\data.dat");
+        string dataPath = Path.Combine(di.FullName, "App_Data//data.dat");
         FileInfo dataFile = new FileInfo(dataPath);
         if (dataFile.Exists)
         {

@@ -9,7 +9,7 @@ namespace IBVService
         {
             DBHelper dBHelper = null;
 
-            string mybd_path = Path.Combine(DirectoryHelper.IBVPath, "App_Data\\data.dat");
+            string mybd_path = Path.Combine(DirectoryHelper.IBVPath, "App_Data//data.dat");
 
             try
             {
@@ -53,7 +53,7 @@ namespace IBVService
         {
             DBHelper dBHelper = null;
 
-            string mybd_path = Path.Combine(DirectoryHelper.IBVPath, "App_Data\\"+dateName);
+            string mybd_path = Path.Combine(DirectoryHelper.IBVPath, "App_Data//"+dateName);
 
             try
             {
@@ -96,7 +96,7 @@ namespace IBVService
         {
             DBHelper dBHelper = null;
 
-            string mybd_path = Path.Combine(DirectoryHelper.ServerPath, "App_Data\\data.dat");
+            string mybd_path = Path.Combine(DirectoryHelper.ServerPath, "App_Data//data.dat");
 
             try
             {
