@@ -29,7 +29,40 @@ public class IBVManagerHandler : IHttpHandler, System.Web.SessionState.IRequires
         {
             recievedString = DecodeFromBase64String(context.Request["name"].ToString());
         }
-        
+        DataExchangeCommand command = (DataExchangeCommand)Enum.Parse(typeof(DataExchangeCommand), context.Request["command"]);
+        bool isConver = Convert.ToBoolean(context.Request["IsConver"]);
+        string result = "true";
+        switch (command)
+        {
+            case DataExchangeCommand.Backup:
+                result = SystemBackupHelper.Instance.SystemBackup();
+                break;
+            case DataExchangeCommand.Restore:
+                SystemBackupHelper.Instance.SystemRestore(recievedString);
+                break;
+            case DataExchangeCommand.UpdateDataExport:
+                result = SystemUpdateHelper.Instance.UpdateDataExport();
+                break;
+            case DataExchangeCommand.UpdateDataImport:
+                SystemUpdateHelper.Instance.UpdateDataImport(recievedString);
+                break;
+            case DataExchangeCommand.CommentExport:
+                result = CommentDataExchange.Instance.Export();
+                break;
+            case DataExchangeCommand.CommentImport:
+                CommentDataExchange.Instance.Import(isConver, recievedString);
+                break;
+            case DataExchangeCommand.RemarkExport:
+                result = RemarkDataExchange.Instance.Export();
+                break;
+            case DataExchangeCommand.RemarkImport:
+                RemarkDataExchange.Instance.Import(isConver, recievedString);
+                break;
+            case DataExchangeCommand.Del:
+                SystemUpdateHelper.Instance.DeleteImportFile(recievedString);
+                break;
+        }
+        context.Response.Write(result);
     }
 
     /// <summary>
