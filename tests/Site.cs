@@ -70,12 +70,24 @@ public sealed class Site : IDisposable
         return Path.Combine(Root, "IbvManagement", path);
     }
 
-    /// <summary>POST 表单到 ManagementService.asmx 的方法，返回状态码与内容</summary>
-    public (HttpStatusCode, string) Service(string method, string form)
+    /// <summary>POST 表单到 ManagementService.asmx 的方法，检查状态码，返回内容</summary>
+    public string Service(string method, string fileName, bool isConver = false, HttpStatusCode expected = HttpStatusCode.OK)
     {
-        HttpResponseMessage response = Http.PostAsync(m_Url + "ManagementService.asmx/" + method,
-            new StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded")).Result;
-        return (response.StatusCode, response.Content.ReadAsStringAsync().Result);
+        HttpResponseMessage response = Http.PostAsync(m_Url + "ManagementService.asmx/" + method, new FormUrlEncodedContent(
+            new Dictionary<string, string> { { "IsConver", isConver.ToString().ToLower() }, { "FileName", fileName } })).Result;
+        string body = response.Content.ReadAsStringAsync().Result;
+        Assert.True(expected == response.StatusCode, body);
+        return body;
+    }
+
+    /// <summary>经 IBVManager.aspx 执行命令，name 以 base64 传递，返回应答</summary>
+    public string Manager(string command, string name = null)
+    {
+        string query = name == null ? "" : "&name=" + Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes(name)));
+        HttpResponseMessage response = Get("IBVManager.aspx?command=" + command + query);
+        string body = response.Content.ReadAsStringAsync().Result;
+        Assert.True(response.IsSuccessStatusCode, body);
+        return body;
     }
 
     public HttpResponseMessage Get(string pathAndQuery, string range = null)
@@ -128,6 +140,23 @@ public sealed class Site : IDisposable
     public static string Ident(string kind, int version = 0)
     {
         return "<Root><IdentName>" + kind + "</IdentName><Date>2026</Date><MdbVersion>" + version + "</MdbVersion></Root>";
+    }
+
+    /// <summary>读取数据包的条目：名称 → 内容</summary>
+    public static Dictionary<string, string> Entries(string zipFile)
+    {
+        Dictionary<string, string> entries = new Dictionary<string, string>();
+        using (ZipArchive zip = ZipFile.OpenRead(zipFile))
+        {
+            foreach (ZipArchiveEntry entry in zip.Entries)
+            {
+                using (StreamReader reader = new StreamReader(entry.Open()))
+                {
+                    entries[entry.FullName] = reader.ReadToEnd();
+                }
+            }
+        }
+        return entries;
     }
 
     public void Dispose()

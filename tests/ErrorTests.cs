@@ -1,0 +1,74 @@
+using System.IO;
+using System.Net;
+using Xunit;
+
+[Collection("site")]
+public class ErrorTests
+{
+    private const string EMPTYREMARKS = "<DataList><Remark/></DataList>";
+    private readonly Site m_Site;
+
+    public ErrorTests(Site site)
+    {
+        m_Site = site;
+    }
+
+    private string Refused(string method, string package)
+    {
+        return m_Site.Service(method, package, false, HttpStatusCode.InternalServerError);
+    }
+
+    [Theory]
+    [InlineData("CommentImport", "Data/Comment")]
+    [InlineData("RemarkImport", "Data/Remark")]
+    [InlineData("SystemRestore", "Data/Backup")]
+    [InlineData("UpdateDataImport", "Data/Upgrade")]
+    public void APackageOfAnotherKindIsRefused(string method, string folder)
+    {
+        string package = m_Site.Package(folder, "其他.zip", "IdentInfo.xml", Site.Ident("UpgradeType"));
+
+        Assert.Contains("请确保导入的包格式正确！", Refused(method, package));
+    }
+
+    [Fact]
+    public void APackageAboveTheDatabaseVersionIsRefused()
+    {
+        m_Site.Sql("delete from Version; insert into Version values (1)");
+        try
+        {
+            string package = m_Site.Package("Data/Remark", "新版本.zip", "IdentInfo.xml", Site.Ident("RemarkType", 2), "RemarkExportInfo.xml", EMPTYREMARKS);
+
+            Assert.Contains("导入的数据版本必须小于或等于当前系统的版本", Refused("RemarkImport", package));
+        }
+        finally
+        {
+            m_Site.Sql("delete from Version");
+        }
+    }
+
+    [Fact]
+    public void ACommentPackageWithoutItsExportInfoIsRefused()
+    {
+        string package = m_Site.Package("Data/Comment", "缺文件.zip", "IdentInfo.xml", Site.Ident("CommentType"));
+
+        Assert.Contains("导入数据包中缺少文件CommentExportInfo.xml", Refused("CommentImport", package));
+    }
+
+    [Fact]
+    public void AnEntryOutsideThePackageFolderIsRefused()
+    {
+        string package = m_Site.Package("Data/Remark", "越界.zip", "IdentInfo.xml", Site.Ident("RemarkType"), "RemarkExportInfo.xml", EMPTYREMARKS, "../越界.txt", "x");
+
+        Assert.Contains("请确保导入的包格式正确！", Refused("RemarkImport", package));
+        Assert.False(File.Exists(m_Site.App("Data/Remark/越界.txt")));
+    }
+
+    [Fact]
+    public void AnEmptyFileNameImportsNothing()
+    {
+        m_Site.Sql("delete from Remark");
+
+        Assert.Contains(">true<", m_Site.Service("RemarkImport", ""));
+        Assert.Empty(m_Site.Sql("select * from Remark"));
+    }
+}
