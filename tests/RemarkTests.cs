@@ -23,11 +23,12 @@ public class RemarkTests
     }
 
     [Fact]
-    public void RemarkImportLandsInDataDatThenKeepsOrReplaces()
+    public void UploadedRemarkPackageImportsIntoDataDatThenKeepsOrReplaces()
     {
         m_Site.Sql("delete from Remark");
-        string package = m_Site.Package("Data/Remark", "备注.zip", "IdentInfo.xml", Site.Ident("RemarkType"),
+        string package = m_Site.Package("Data", "备注.zip", "IdentInfo.xml", Site.Ident("RemarkType"),
             "RemarkExportInfo.xml", "<DataList><Remark>" + Remark("R1", "一") + Remark("R2", "二") + "</Remark></DataList>");
+        Assert.Equal("true", m_Site.Upload("RemarkExchange", m_Site.App("Data/" + package)));
 
         Assert.Contains(">true<", m_Site.Service("RemarkImport", package));
         Assert.Equal(new[] { "R1 一", "R2 二" }, Remarks());

@@ -90,6 +90,20 @@ public sealed class Site : IDisposable
         return body;
     }
 
+    /// <summary>以 multipart 表单把文件上传到 UpLoad.aspx（文件名按 UTF-8 原样传递，如 curl -F），返回应答</summary>
+    public string Upload(string dataExchangeKind, string file)
+    {
+        ByteArrayContent part = new ByteArrayContent(File.ReadAllBytes(file));
+        part.Headers.TryAddWithoutValidation("Content-Disposition", "form-data; name=\"file\"; filename=\"" + Path.GetFileName(file) + "\"");
+        MultipartFormDataContent form = new MultipartFormDataContent();
+        form.HeaderEncodingSelector = (name, content) => Encoding.UTF8;
+        form.Add(part);
+        HttpResponseMessage response = Http.PostAsync(m_Url + "UpLoad.aspx?DataExchangeKind=" + dataExchangeKind, form).Result;
+        string body = response.Content.ReadAsStringAsync().Result;
+        Assert.True(response.IsSuccessStatusCode, body);
+        return body;
+    }
+
     public HttpResponseMessage Get(string pathAndQuery, string range = null)
     {
         HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, m_Url + pathAndQuery);
