@@ -28,10 +28,15 @@ public class DownloadAndLogTests
         Assert.Equal(HttpStatusCode.OK, whole.StatusCode);
         Assert.Equal(data, whole.Content.ReadAsByteArrayAsync().Result);
 
-        HttpResponseMessage part = m_Site.Get(url, "bytes=1000-");
-        Assert.Equal(HttpStatusCode.PartialContent, part.StatusCode);
-        Assert.Equal("bytes 1000-29999/30000", part.Content.Headers.ContentRange.ToString());
-        Assert.Equal(data.Skip(1000), part.Content.ReadAsByteArrayAsync().Result);
+        foreach (string range in new[] { "bytes=1000-", "bytes=1000-1999" })
+        {
+            HttpResponseMessage part = m_Site.Get(url, range);
+            Assert.Equal(HttpStatusCode.PartialContent, part.StatusCode);
+            Assert.Equal("bytes 1000-29999/30000", part.Content.Headers.ContentRange.ToString());
+            Assert.Equal(data.Skip(1000), part.Content.ReadAsByteArrayAsync().Result);
+        }
+
+        Assert.Equal(HttpStatusCode.InternalServerError, m_Site.Get(url.Replace("FileName=", "FileName=missing")).StatusCode);
     }
 
     [Fact]

@@ -63,6 +63,23 @@ public class ErrorTests
         Assert.False(File.Exists(m_Site.App("Data/Remark/越界.txt")));
     }
 
+    [Theory]
+    [InlineData("CommentImport", "Data/Comment", "Comments", "CommentType", "CommentExportInfo.xml", "<DataList><Comments><RowItem><ID>C9</ID></RowItem></Comments></DataList>", "导入意见失败！")]
+    [InlineData("RemarkImport", "Data/Remark", "Remark", "RemarkType", "RemarkExportInfo.xml", "<DataList><Remark><RowItem><RemarkCode>R9</RemarkCode></RowItem></Remark></DataList>", "导入备注失败！")]
+    public void AnInsertErrorFailsTheImport(string method, string folder, string table, string kind, string info, string rows, string message)
+    {
+        string package = m_Site.Package(folder, "插入失败.zip", "IdentInfo.xml", Site.Ident(kind), info, rows);
+        m_Site.Sql("create trigger refuse before insert on " + table + " begin select raise(abort, 'refused'); end");
+        try
+        {
+            Assert.Contains(message, Refused(method, package));
+        }
+        finally
+        {
+            m_Site.Sql("drop trigger refuse");
+        }
+    }
+
     [Fact]
     public void AnEmptyFileNameImportsNothing()
     {

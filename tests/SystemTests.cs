@@ -1,5 +1,8 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using Xunit;
 
 [Collection("site")]
@@ -56,6 +59,31 @@ public class SystemTests
         m_Site.Service("UpdateDataImport", package);
         Assert.Equal(new[] { "DMC-A a" }, m_Site.Sql("select DMC || ' ' || Directory from DMCDirectory"));
         Assert.False(File.Exists(Path.Combine(m_Site.Root, "App_Data", "SystemExchange-data.dat")));
+    }
+
+    [Fact]
+    public void ABackupWhosePackageCannotBeWrittenFails()
+    {
+        string[] packages = Enumerable.Range(0, 30).Select(i => m_Site.App("Data/Backup/系统备份-" + DateTime.Now.AddSeconds(i).ToString("yyyyMMddHHmmss") + ".zip")).ToArray();
+        foreach (string package in packages)
+        {
+            File.Delete(package);
+            Directory.CreateDirectory(package);
+        }
+        try
+        {
+            HttpResponseMessage response = m_Site.Get("IBVManager.aspx?command=Backup");
+
+            Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+            Assert.Contains("数据包压缩失败！", response.Content.ReadAsStringAsync().Result);
+        }
+        finally
+        {
+            foreach (string package in packages)
+            {
+                Directory.Delete(package);
+            }
+        }
     }
 
     [Fact]

@@ -92,7 +92,9 @@ namespace IBVService
 
 		public void RollBack()
 		{
+			m_IsTransaction = false;
 			m_DbTransaction.Rollback();
+			m_DbCommand.Transaction = null;
 		}
 
 		#region ExecuteReader/ExecuteScalar/ExecuteDateSet/ExecuteDataTable/ExecuteDataRow
@@ -277,6 +279,7 @@ namespace IBVService
 			DbDataAdapter dataAdapter = factory.CreateDataAdapter();
 			dataAdapter.SelectCommand = m_Conn.CreateCommand();
 			dataAdapter.SelectCommand.CommandText = sql;
+			dataAdapter.SelectCommand.CommandTimeout = m_DbCommand.CommandTimeout;
 			if (dbParams != null)
 			{
 				dataAdapter.SelectCommand.Parameters.AddRange(dbParams.ToArray());

@@ -36,7 +36,7 @@ public class DownloadHandler : IHttpHandler
         {
             dataExchangeKind = request["DataExchangeKind"].ToString();
             fileName = request["FileName"].ToString();
-            filePath = Path.Combine(context.Server.MapPath(context.Request.ApplicationPath), DirectoryHelper.GetZIPPath(dataExchangeKind, fileName));
+            filePath = Path.Combine(context.Server.MapPath(context.Request.ApplicationPath), DirectoryHelper.GetZIPPath(dataExchangeKind, Path.GetFileName(fileName)));
         }
 
         try
@@ -59,7 +59,7 @@ public class DownloadHandler : IHttpHandler
             {
                 // 206 是指服务器正确响应客户端的 Range 字段，按指定内容传输给客户端
                 response.StatusCode = 206;
-                iStart = long.Parse(request.Headers["Range"].Replace("bytes=", "").Replace("-", ""));
+                iStart = long.Parse(request.Headers["Range"].Replace("bytes=", "").Split('-')[0]);
             }
 
             // 指定返回的是一个不能被客户端读取的流，必须被下载
@@ -108,6 +108,7 @@ public class DownloadHandler : IHttpHandler
         }
         catch (Exception)
         {
+            response.StatusCode = 500;
         }
         finally
         {

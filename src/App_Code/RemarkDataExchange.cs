@@ -70,11 +70,15 @@ public class RemarkDataExchange
         string fileName = string.Format("备注导出-{0}.zip", DateTime.Now.ToString("yyyyMMddHHmmss"));
         fileName = Path.Combine(Path.Combine(DirectoryHelper.ServerPath, "Data//Remark"), fileName);
 
-        ZipFileHelper.CompressDirectory(exportTempPath, fileName, DataExchangeKind.RemarkExchange);
+        bool compressed = ZipFileHelper.CompressDirectory(exportTempPath, fileName, DataExchangeKind.RemarkExchange);
 
         if (Directory.Exists(exportTempPath))
         {
             Directory.Delete(exportTempPath, true);
+        }
+        if (!compressed)
+        {
+            throw new Exception("数据包压缩失败！");
         }
 
         InterChangeLogger.Instance.WriteLog("导出备注");
@@ -96,7 +100,7 @@ public class RemarkDataExchange
         string importTempPath = Path.Combine(DirectoryHelper.ServerPath, "Data//Remark");
         try
         {
-            zipFile = Path.Combine(importTempPath, zipFile);
+            zipFile = Path.Combine(importTempPath, Path.GetFileName(zipFile));
             importTempPath = Path.Combine(importTempPath, id.ToString());
             if (!File.Exists(importTempPath))
             {
@@ -169,7 +173,10 @@ public class RemarkDataExchange
     /// <param name="rm"></param>
     private void ImportSingleRemark(RemarkElement rm)
     {
-        AddRemark(rm);
+        if (!AddRemark(rm))
+        {
+            throw new Exception("导入备注失败！");
+        }
     }
     /// <summary>
     /// 是否已经存在此备注

@@ -40,7 +40,10 @@ public class SystemUpdateHelper
             DirectoryInfo temp_dir = Directory.CreateDirectory(updatetempPath);
             temp_dir.Attributes = FileAttributes.Normal;
             CopyUpdateDataDirectory(DirectoryHelper.IBVPath, updatetempPath, true);
-            ZipFileHelper.CompressDirectory(updatetempPath, filePathName, DataExchangeKind.SystemExchange);
+            if (!ZipFileHelper.CompressDirectory(updatetempPath, filePathName, DataExchangeKind.SystemExchange))
+            {
+                throw new Exception("数据包压缩失败！");
+            }
             InterChangeLogger.Instance.WriteLog("导出升级包");
             return fileName;
         }
@@ -127,7 +130,7 @@ public class SystemUpdateHelper
     public void UpdateDataImport(string fileName)
     {
         string destPath = DirectoryHelper.GetUpdateDataImportPath();
-        string sourceFilePathName = Path.Combine(destPath, fileName);
+        string sourceFilePathName = Path.Combine(destPath, Path.GetFileName(fileName));
         string tempPath = Guid.NewGuid().ToString();
         string updatetempPath = Path.Combine(destPath, tempPath);
         try
@@ -304,7 +307,7 @@ public class SystemUpdateHelper
     public void DeleteImportFile(string fileName)
     {
         string destPath = DirectoryHelper.GetUpdateDataImportPath();
-        string filePathName = Path.Combine(destPath, fileName);
+        string filePathName = Path.Combine(destPath, Path.GetFileName(fileName));
         FileInfo file = new FileInfo(filePathName);
         file.Attributes = FileAttributes.Normal;
         Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(filePathName);
@@ -317,7 +320,7 @@ public class SystemUpdateHelper
     public void DeleteExportFile(string fileName)
     {
         string destPath = DirectoryHelper.GetUpdateDataExportPath();
-        string filePathName = Path.Combine(destPath, fileName);
+        string filePathName = Path.Combine(destPath, Path.GetFileName(fileName));
         FileInfo file = new FileInfo(filePathName);
         file.Attributes = FileAttributes.Normal;
         Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(filePathName);

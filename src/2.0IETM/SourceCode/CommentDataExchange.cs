@@ -113,11 +113,15 @@ public class CommentDataExchange
         string destPath = Path.Combine(DirectoryHelper.ServerPath, "Data//Comment");
         fileName = Path.Combine(destPath, fileName);
 
-        ZipFileHelper.CompressDirectory(directoryPath, fileName, DataExchangeKind.CommentExchange);
+        bool compressed = ZipFileHelper.CompressDirectory(directoryPath, fileName, DataExchangeKind.CommentExchange);
 
         if (Directory.Exists(directoryPath))
         {
             Directory.Delete(directoryPath, true);
+        }
+        if (!compressed)
+        {
+            throw new Exception("数据包压缩失败！");
         }
 
         InterChangeLogger.Instance.WriteLog("导出意见");
@@ -140,7 +144,7 @@ public class CommentDataExchange
         string destationPath = Path.Combine(DirectoryHelper.ServerPath, "Data//Comment");
         try
         {
-            zipFile = Path.Combine(destationPath, zipFile);
+            zipFile = Path.Combine(destationPath, Path.GetFileName(zipFile));
             destationPath = Path.Combine(destationPath, unzipResult.ToString());
             if (!File.Exists(destationPath))
             {
@@ -258,16 +262,25 @@ public class CommentDataExchange
 
     private void ImportSingleComment(string attachDirectory, CommentElement com)
     {
-        AddComment(com);
+        if (!AddComment(com))
+        {
+            throw new Exception("导入意见失败！");
+        }
 
         foreach (RefObject refObj in com.RefObjList)
         {
-            AddRefObjcet(refObj);
+            if (!AddRefObjcet(refObj))
+            {
+                throw new Exception("导入意见失败！");
+            }
         }
 
         foreach (Refcattach refAttach in com.RefAttachList)
         {
-            AddRefAttach(refAttach, com, attachDirectory);
+            if (!AddRefAttach(refAttach, com, attachDirectory))
+            {
+                throw new Exception("导入意见失败！");
+            }
         }
     }
     #endregion

@@ -37,7 +37,10 @@ public class SystemBackupHelper
             DirectoryInfo temp_dir = Directory.CreateDirectory(systemtempPath);
             temp_dir.Attributes = FileAttributes.Normal;
             CopyDirectory(DirectoryHelper.IBVPath, systemtempPath, true);
-            ZipFileHelper.CompressDirectory(systemtempPath, filePathName, DataExchangeKind.SystemExchange);
+            if (!ZipFileHelper.CompressDirectory(systemtempPath, filePathName, DataExchangeKind.SystemExchange))
+            {
+                throw new Exception("数据包压缩失败！");
+            }
             InterChangeLogger.Instance.WriteLog("系统备份");
             return fileName;
         }
@@ -122,7 +125,7 @@ public class SystemBackupHelper
     public void SystemRestore(string fileName)
     {
         string destPath = DirectoryHelper.GetSystemRestorePath();
-        string sourceFilePathName = Path.Combine(destPath, fileName);
+        string sourceFilePathName = Path.Combine(destPath, Path.GetFileName(fileName));
         string tempPath = Guid.NewGuid().ToString();
         string restoretempPath = Path.Combine(destPath, tempPath);
         try
