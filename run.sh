@@ -14,7 +14,7 @@ dotnet build IbvManagement.csproj -nologo -v q -o "$APP/bin"
 cp -r IbvManagement/. "$APP/"
 mkdir -p "$IBV_ROOT/App_Data" "$IBV_ROOT/Comment/docs"
 if [ ! -f "$IBV_ROOT/App_Data/data.dat" ]; then
-    sqlite3 "$IBV_ROOT/App_Data/data.dat" < src/RUNTIMEAPP/App_Data/data.sql
+    sqlite3 "$IBV_ROOT/App_Data/data.dat" < src/App_Data/data.sql
 fi
 
 RUN_DIR=$(mktemp -d)
