@@ -48,8 +48,8 @@ namespace IBVService
             parameter.DbType = dbtype;
             if (dbtype == DbType.Binary && value != null && value.GetType().ToString() == "System.String")
             {
-                string myspath = Convert.ToString(value);
-                value = System.IO.File.ReadAllBytes(myspath);//适用于小文件
+                string filePath = Convert.ToString(value);
+                value = System.IO.File.ReadAllBytes(filePath);//适用于小文件
             }
 
             parameter.Value = value;
@@ -65,8 +65,8 @@ namespace IBVService
 
             if (dbtype == DbType.Binary && value != null && value.GetType().ToString() == "System.String")
             {
-                string myspath =  Convert.ToString(value);
-                value = System.IO.File.ReadAllBytes(myspath);
+                string filePath =  Convert.ToString(value);
+                value = System.IO.File.ReadAllBytes(filePath);
             }
 
             parameter.Size = size;

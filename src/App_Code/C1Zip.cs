@@ -137,14 +137,14 @@ public class C1Zip
         int length = reader.ReadInt32();
         
         // Initalizes The Buffer Of The Data To Read.
-        byte[] bla = new byte[length];
+        byte[] buffer = new byte[length];
 
         for (int i = 0; i < length; i++)
         {
-            bla[i] = reader.ReadByte();
+            buffer[i] = reader.ReadByte();
         }
 
-        return bla;
+        return buffer;
     }
     /// <summary>
     /// 以流的形式返回解压后的文件数据流.

@@ -141,24 +141,24 @@ public class CommentDataExchange
         }
 
         Guid unzipResult = Guid.NewGuid();
-        string destationPath = Path.Combine(DirectoryHelper.ServerPath, "Data//Comment");
+        string destinationPath = Path.Combine(DirectoryHelper.ServerPath, "Data//Comment");
         try
         {
-            zipFile = Path.Combine(destationPath, Path.GetFileName(zipFile));
-            destationPath = Path.Combine(destationPath, unzipResult.ToString());
-            if (!File.Exists(destationPath))
+            zipFile = Path.Combine(destinationPath, Path.GetFileName(zipFile));
+            destinationPath = Path.Combine(destinationPath, unzipResult.ToString());
+            if (!File.Exists(destinationPath))
             {
-                Directory.CreateDirectory(destationPath);
+                Directory.CreateDirectory(destinationPath);
             }
 
-            if (ZipFileHelper.DecompressDirectory(zipFile, destationPath, DataExchangeKind.CommentExchange))
+            if (ZipFileHelper.DecompressDirectory(zipFile, destinationPath, DataExchangeKind.CommentExchange))
             {
-                if (!DataIdentInfo.IsDirectoryValidVersion(destationPath))
+                if (!DataIdentInfo.IsDirectoryValidVersion(destinationPath))
                 {
                     throw new Exception("导入的数据版本必须小于或等于当前系统的版本");
                 }
 
-                string comExportFile = Path.Combine(destationPath, COMMENTEXPORTINFO);
+                string comExportFile = Path.Combine(destinationPath, COMMENTEXPORTINFO);
 
                 if (!File.Exists(comExportFile))
                 {
@@ -198,7 +198,7 @@ public class CommentDataExchange
                 foreach (XmlNode refObjNode in refObjEleList)
                 {
                     refObjEle = refObjNode as XmlElement;
-                    refObj = PareseRefObejctRowItem(refObjEle);
+                    refObj = ParseRefObjectRowItem(refObjEle);
 
                     if (commentDic.ContainsKey(refObj.CID))
                     {
@@ -215,7 +215,7 @@ public class CommentDataExchange
                 foreach (XmlNode refattachNode in refAttachEleList)
                 {
                     refAttachEle = refattachNode as XmlElement;
-                    refAttach = PareseRefAttachRowItem(refAttachEle);
+                    refAttach = ParseRefAttachRowItem(refAttachEle);
 
                     if (commentDic.ContainsKey(refAttach.CID))
                     {
@@ -236,7 +236,7 @@ public class CommentDataExchange
                 {
                     if (isRecovery || !IsExistComment(comele))
                     {
-                        ImportSingleComment(destationPath, comele);
+                        ImportSingleComment(destinationPath, comele);
                     }
                 }
                 InterChangeLogger.Instance.WriteLog("导入意见");
@@ -253,9 +253,9 @@ public class CommentDataExchange
         finally
         {
             //删除临时文件
-            if (!string.IsNullOrEmpty(destationPath) && Directory.Exists(destationPath))
+            if (!string.IsNullOrEmpty(destinationPath) && Directory.Exists(destinationPath))
             {
-                Directory.Delete(destationPath, true);
+                Directory.Delete(destinationPath, true);
             }
         }
     }
@@ -269,7 +269,7 @@ public class CommentDataExchange
 
         foreach (RefObject refObj in com.RefObjList)
         {
-            if (!AddRefObjcet(refObj))
+            if (!AddRefObject(refObj))
             {
                 throw new Exception("导入意见失败！");
             }
@@ -387,7 +387,7 @@ public class CommentDataExchange
         return comEle;
     }
 
-    private RefObject PareseRefObejctRowItem(XmlElement ele)
+    private RefObject ParseRefObjectRowItem(XmlElement ele)
     {
         RefObject refObj = new RefObject();
         refObj.ID = XmlElementHelper.GetChildTextByName(ele, "ID");
@@ -402,7 +402,7 @@ public class CommentDataExchange
         return refObj;
     }
 
-    private Refcattach PareseRefAttachRowItem(XmlElement ele)
+    private Refcattach ParseRefAttachRowItem(XmlElement ele)
     {
         Refcattach refAttach = new Refcattach();
         refAttach.ID = XmlElementHelper.GetChildTextByName(ele, "ID");
@@ -423,11 +423,11 @@ public class CommentDataExchange
     public List<CommentElement> GetAllCommentElements()
     {
         List<CommentElement> retLst = new List<CommentElement>();
-        DBHelper ibvDBHepler = IBVDBHelper.GetIBVDBHelper();
+        DBHelper ibvDBHelper = IBVDBHelper.GetIBVDBHelper();
         try
         { 
             string strSql = string.Format("select * from Comments");
-            DataTable dbComs = ibvDBHepler.ExecuteDataTable(strSql);
+            DataTable dbComs = ibvDBHelper.ExecuteDataTable(strSql);
 
 
             foreach (DataRow dr in dbComs.Rows)
@@ -468,9 +468,9 @@ public class CommentDataExchange
         }
         finally
         {
-            if (ibvDBHepler != null)
+            if (ibvDBHelper != null)
             {
-                ibvDBHepler.Dispose();
+                ibvDBHelper.Dispose();
             }
         }
         return retLst;
@@ -481,11 +481,11 @@ public class CommentDataExchange
     {
         List<RefObject> retLst = new List<RefObject>();
 
-        DBHelper ibvDBHepler = IBVDBHelper.GetIBVDBHelper();
+        DBHelper ibvDBHelper = IBVDBHelper.GetIBVDBHelper();
         try
         {
             string strSql = "select * from Crefs";
-            DataTable dbComs = ibvDBHepler.ExecuteDataTable(strSql);
+            DataTable dbComs = ibvDBHelper.ExecuteDataTable(strSql);
 
 
             foreach (DataRow dr in dbComs.Rows)
@@ -504,9 +504,9 @@ public class CommentDataExchange
         }
         finally
         {
-            if (ibvDBHepler != null)
+            if (ibvDBHelper != null)
             {
-                ibvDBHepler.Dispose();
+                ibvDBHelper.Dispose();
             }
         }
         return retLst;
@@ -516,11 +516,11 @@ public class CommentDataExchange
     {
         List<Refcattach> retLst = new List<Refcattach>();
 
-        DBHelper ibvDBHepler = IBVDBHelper.GetIBVDBHelper();
+        DBHelper ibvDBHelper = IBVDBHelper.GetIBVDBHelper();
         try
         {
             string strSql = string.Format("select * from Refcattachs");
-            DataTable dbComs = ibvDBHepler.ExecuteDataTable(strSql);
+            DataTable dbComs = ibvDBHelper.ExecuteDataTable(strSql);
 
 
             foreach (DataRow dr in dbComs.Rows)
@@ -536,9 +536,9 @@ public class CommentDataExchange
         }
         finally
         {
-            if (ibvDBHepler != null)
+            if (ibvDBHelper != null)
             {
-                ibvDBHepler.Dispose();
+                ibvDBHelper.Dispose();
             }
         }
         return retLst;
@@ -552,11 +552,11 @@ public class CommentDataExchange
 
     public bool IsExistComment(CommentElement com)
     {
-        DBHelper ibvDBHepler = IBVDBHelper.GetIBVDBHelper();
+        DBHelper ibvDBHelper = IBVDBHelper.GetIBVDBHelper();
         try
         {
             string strSql = string.Format("select id from Comments where modelic='{0}' and sendid='{1}' and diyear='{2}' and seqnum='{3}' and ctype='{4}'", EscapeSql(com.modelic), EscapeSql(com.sendid), EscapeSql(com.diyear), EscapeSql(com.seqnum), EscapeSql(com.ctype));
-            DataTable dbComs = ibvDBHepler.ExecuteDataTable(strSql);
+            DataTable dbComs = ibvDBHelper.ExecuteDataTable(strSql);
             if (dbComs.Rows.Count > 0)
             {
                 return true;
@@ -569,9 +569,9 @@ public class CommentDataExchange
         }
         finally
         {
-            if (ibvDBHepler != null)
+            if (ibvDBHelper != null)
             {
-                ibvDBHepler.Dispose();
+                ibvDBHelper.Dispose();
             }
         }
     }
@@ -579,19 +579,19 @@ public class CommentDataExchange
     public bool DeleteComment(CommentElement com)
     {
 
-        DBHelper ibvDBHepler = IBVDBHelper.GetIBVDBHelper();
+        DBHelper ibvDBHelper = IBVDBHelper.GetIBVDBHelper();
         try
         {
             string strSql = string.Format("select * from Comments where modelic='{0}' and sendid='{1}' and diyear='{2}' and seqnum='{3}'", EscapeSql(com.modelic), EscapeSql(com.sendid), EscapeSql(com.diyear), EscapeSql(com.seqnum));
-            DataTable dbComs = ibvDBHepler.ExecuteDataTable(strSql);
+            DataTable dbComs = ibvDBHelper.ExecuteDataTable(strSql);
             if (dbComs.Rows.Count > 0)
             {
                 foreach (DataRow dr in dbComs.Rows)
                 {
                     string id = dr["ID"] == System.DBNull.Value ? string.Empty : dr["ID"].ToString();
-                    ibvDBHepler.ExecuteNonQuery(string.Format("delete from Comments where  ID='{0}'", EscapeSql(id)));
-                    ibvDBHepler.ExecuteNonQuery(string.Format("delete from Crefs where  CID='{0}'", EscapeSql(id)));
-                    ibvDBHepler.ExecuteNonQuery(string.Format("delete from Refcattachs where  CID='{0}'", EscapeSql(id)));
+                    ibvDBHelper.ExecuteNonQuery(string.Format("delete from Comments where  ID='{0}'", EscapeSql(id)));
+                    ibvDBHelper.ExecuteNonQuery(string.Format("delete from Crefs where  CID='{0}'", EscapeSql(id)));
+                    ibvDBHelper.ExecuteNonQuery(string.Format("delete from Refcattachs where  CID='{0}'", EscapeSql(id)));
                     string files = dr["modelic"] + "-" + dr["sendid"] + "-" + dr["diyear"] + "-" + dr["seqnum"] + "-" + dr["ctype"];
                     string attachPath = Path.Combine(DirectoryHelper.IBVPath, "Comment//docs");
 
@@ -620,9 +620,9 @@ public class CommentDataExchange
         }
         finally
         {
-            if (ibvDBHepler != null)
+            if (ibvDBHelper != null)
             {
-                ibvDBHepler.Dispose();
+                ibvDBHelper.Dispose();
             }
         }
     }
@@ -630,7 +630,7 @@ public class CommentDataExchange
 
     public bool AddComment(CommentElement com)
     {
-        DBHelper ibvDBHepler = IBVDBHelper.GetIBVDBHelper();
+        DBHelper ibvDBHelper = IBVDBHelper.GetIBVDBHelper();
         try
         {
             if (com.modelic.Contains("'"))
@@ -688,7 +688,7 @@ public class CommentDataExchange
                 com.ccontent,
                 com.refcattach,
             EscapeSql(com.ID));
-            int flag = ibvDBHepler.ExecuteNonQuery(strSql);
+            int flag = ibvDBHelper.ExecuteNonQuery(strSql);
             return true;
         }
         catch
@@ -699,22 +699,22 @@ public class CommentDataExchange
 
         finally
         {
-            if (ibvDBHepler != null)
+            if (ibvDBHelper != null)
             {
-                ibvDBHepler.Dispose();
+                ibvDBHelper.Dispose();
             }
         }
     }
 
 
-    public bool AddRefObjcet(RefObject refObj)
+    public bool AddRefObject(RefObject refObj)
     {
-        DBHelper ibvDBHepler = IBVDBHelper.GetIBVDBHelper();
+        DBHelper ibvDBHelper = IBVDBHelper.GetIBVDBHelper();
         try
         {
             string strSql = "insert into Crefs(CID,Dmc,Title,ObjectType,Issno,Lang,ObjectDate)values ('{0}','{1}','{2}','{3}','{4}','{5}','{6}')";
             strSql = string.Format(strSql, EscapeSql(refObj.CID), EscapeSql(refObj.DMC), EscapeSql(refObj.Title), EscapeSql(refObj.ObjectType), EscapeSql(refObj.Issno), EscapeSql(refObj.Lang), EscapeSql(refObj.ObjectDate));
-            ibvDBHepler.ExecuteNonQuery(strSql);
+            ibvDBHelper.ExecuteNonQuery(strSql);
             return true;
         }
         catch
@@ -723,21 +723,21 @@ public class CommentDataExchange
         }
         finally
         {
-            if (ibvDBHepler != null)
+            if (ibvDBHelper != null)
             {
-                ibvDBHepler.Dispose();
+                ibvDBHelper.Dispose();
             }
         }
     }
 
     public bool AddRefAttach(Refcattach refAttach, CommentElement com, string tempDirectory)
     {
-        DBHelper ibvDBHepler = IBVDBHelper.GetIBVDBHelper();
+        DBHelper ibvDBHelper = IBVDBHelper.GetIBVDBHelper();
         try
         {
             string strSql = "insert into Refcattachs(CID,FileName,ExtFilename,Path)values ('{0}','{1}','{2}','{3}')";
             strSql = string.Format(strSql, EscapeSql(refAttach.CID), EscapeSql(refAttach.FileName), EscapeSql(refAttach.ExtFileName), EscapeSql(refAttach.Path));
-            ibvDBHepler.ExecuteNonQuery(strSql);
+            ibvDBHelper.ExecuteNonQuery(strSql);
 
             //拷贝附件到Comment\docs目录下
             string attDirectory = Path.Combine(DirectoryHelper.IBVPath, "Comment//docs");
@@ -765,9 +765,9 @@ public class CommentDataExchange
         }
         finally
         {
-            if (ibvDBHepler != null)
+            if (ibvDBHelper != null)
             {
-                ibvDBHepler.Dispose();
+                ibvDBHelper.Dispose();
             }
         }
     }

@@ -46,7 +46,7 @@ namespace IBVService
 			set { m_DbCommand.CommandTimeout = value; }
 		}
 
-		void InitPrivateList()
+		void InitProviderList()
 		{
 			m_ProviderName.Add(ProviderType.Access, "System.Data.OleDb");
 			m_ProviderName.Add(ProviderType.MySql, "CoreLab.MySql");
@@ -56,11 +56,11 @@ namespace IBVService
 		}
 		#endregion
 
-		public DBHelper(ProviderType privateName,string connectionString)
+		public DBHelper(ProviderType providerType,string connectionString)
 		{
-			InitPrivateList();
+			InitProviderList();
 
-			DbProviderFactory provider = DbProviderFactories.GetFactory(m_ProviderName[privateName]);
+			DbProviderFactory provider = DbProviderFactories.GetFactory(m_ProviderName[providerType]);
 			m_Conn = provider.CreateConnection();
 			m_Conn.ConnectionString = connectionString;
 			m_Conn.Open();
@@ -97,7 +97,7 @@ namespace IBVService
 			m_DbCommand.Transaction = null;
 		}
 
-		#region ExecuteReader/ExecuteScalar/ExecuteDateSet/ExecuteDataTable/ExecuteDataRow
+		#region ExecuteReader/ExecuteScalar/ExecuteDataSet/ExecuteDataTable/ExecuteDataRow
 		/// <summary>
 		/// This method returns a similar DbDataReader object that will contains the results of
 		/// the sql query execution on the database. It should be use when the expected result
@@ -128,9 +128,9 @@ namespace IBVService
 		/// </summary>
 		/// <param name="sql"></param>
 		/// <returns></returns>
-		public DataSet ExecuteDateSet(string sql)
+		public DataSet ExecuteDataSet(string sql)
 		{
-			return ExecuteDateSetP(sql, null);
+			return ExecuteDataSetP(sql, null);
 		}
 
 		/// <summary>
@@ -214,12 +214,12 @@ namespace IBVService
 		/// parameters.Add("NAME", object Value);
 		/// parameters.Add("AGE", object Value);
 		/// 
-		/// DataSet ds = hdb.ExecuteDateSetP(@"SELECT * FROM IMPRODUCTO WHERE NOMBRE=:NAME AND AGE=:AGE", parameters);
+		/// DataSet ds = hdb.ExecuteDataSetP(@"SELECT * FROM IMPRODUCTO WHERE NOMBRE=:NAME AND AGE=:AGE", parameters);
 		/// </summary>
 		/// <param name="sql"></param>
 		/// <param name="dbParams"></param>
 		/// <returns></returns>
-		public DataSet ExecuteDateSetP(string sql, DbParameters dbParams)
+		public DataSet ExecuteDataSetP(string sql, DbParameters dbParams)
 		{
 			DbDataAdapter dataAdapter = ExecuteDataAdapterP(sql, dbParams);
 			DataSet ds = new DataSet();

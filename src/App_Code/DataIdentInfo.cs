@@ -43,7 +43,7 @@ public class DataIdentInfo
         set { m_MdbVersion = value; }
     }
 
-    public static DataIdentInfo GetIdentInofByDBHelper(DBHelper dbHelper, string identName)
+    public static DataIdentInfo GetIdentInfoByDBHelper(DBHelper dbHelper, string identName)
     {
         DBHelper helper = dbHelper;
         DataIdentInfo ident = new DataIdentInfo();
@@ -76,13 +76,13 @@ public class DataIdentInfo
         DataIdentInfo ident = new DataIdentInfo();
         XmlDocument doc = new XmlDocument();
         doc.Load(xmlFile);
-        XmlNode identNenNode = doc.SelectSingleNode(".//IdentName");
+        XmlNode identNameNode = doc.SelectSingleNode(".//IdentName");
         XmlNode dateNode = doc.SelectSingleNode(".//Date");
         XmlNode mdbVersionNode = doc.SelectSingleNode(".//MdbVersion");
 
-        if (identNenNode != null)
+        if (identNameNode != null)
         {
-            ident.IdentName = identNenNode.InnerText;
+            ident.IdentName = identNameNode.InnerText;
         }
         if (dateNode != null)
         {
@@ -101,7 +101,7 @@ public class DataIdentInfo
     public static bool IsDirectoryValidVersion(string directory)
     {
         DataIdentInfo iden = GetIdentInfoByXmlFile(Path.Combine(directory, IDENTINFONAME));
-        DataIdentInfo DBIden = GetIdentInofByDBHelper(IBVDBHelper.GetIBVDBHelper(), "");
+        DataIdentInfo DBIden = GetIdentInfoByDBHelper(IBVDBHelper.GetIBVDBHelper(), "");
         if (iden.MdbVersion <= DBIden.MdbVersion)
         {
             return true;

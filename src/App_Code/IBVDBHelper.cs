@@ -9,20 +9,20 @@ namespace IBVService
         {
             DBHelper dBHelper = null;
 
-            string mybd_path = Path.Combine(DirectoryHelper.IBVPath, "App_Data//data.dat");
+            string dbPath = Path.Combine(DirectoryHelper.IBVPath, "App_Data//data.dat");
 
             try
             {
-                string connectionString = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Persist Security Info=True;Jet OLEDB:Database Password=DB_PASSWORD;Data Source={0};", mybd_path);
+                string connectionString = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Persist Security Info=True;Jet OLEDB:Database Password=DB_PASSWORD;Data Source={0};", dbPath);
                 dBHelper = new DBHelper(DBHelper.ProviderType.Access, connectionString);
 
 
                 #region 修改mdb文件的属性
                 try
                 {
-                    if (!string.IsNullOrEmpty(mybd_path) && File.Exists(mybd_path))
+                    if (!string.IsNullOrEmpty(dbPath) && File.Exists(dbPath))
                     {
-                        FileInfo fileInfo = new FileInfo(mybd_path);
+                        FileInfo fileInfo = new FileInfo(dbPath);
                         fileInfo.Attributes = FileAttributes.Normal;
                     }
                 }
@@ -49,24 +49,24 @@ namespace IBVService
         }
 
 
-        public static DBHelper GetIBVDBHelper(string dateName)
+        public static DBHelper GetIBVDBHelper(string dbName)
         {
             DBHelper dBHelper = null;
 
-            string mybd_path = Path.Combine(DirectoryHelper.IBVPath, "App_Data//"+dateName);
+            string dbPath = Path.Combine(DirectoryHelper.IBVPath, "App_Data//"+dbName);
 
             try
             {
-                string connectionString = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Persist Security Info=True;Jet OLEDB:Database Password=DB_PASSWORD;Data Source={0};", mybd_path);
+                string connectionString = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Persist Security Info=True;Jet OLEDB:Database Password=DB_PASSWORD;Data Source={0};", dbPath);
                 dBHelper = new DBHelper(DBHelper.ProviderType.Access, connectionString);
 
 
                 #region 修改mdb文件的属性
                 try
                 {
-                    if (!string.IsNullOrEmpty(mybd_path) && File.Exists(mybd_path))
+                    if (!string.IsNullOrEmpty(dbPath) && File.Exists(dbPath))
                     {
-                        FileInfo fileInfo = new FileInfo(mybd_path);
+                        FileInfo fileInfo = new FileInfo(dbPath);
                         fileInfo.Attributes = FileAttributes.Normal;
                     }
                 }
@@ -96,20 +96,20 @@ namespace IBVService
         {
             DBHelper dBHelper = null;
 
-            string mybd_path = Path.Combine(DirectoryHelper.ServerPath, "App_Data//data.dat");
+            string dbPath = Path.Combine(DirectoryHelper.ServerPath, "App_Data//data.dat");
 
             try
             {
-                string connectionString = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Persist Security Info=True;Jet OLEDB:Database Password=DB_PASSWORD;Data Source={0};", mybd_path);
+                string connectionString = string.Format("Provider=Microsoft.Jet.OLEDB.4.0;Persist Security Info=True;Jet OLEDB:Database Password=DB_PASSWORD;Data Source={0};", dbPath);
                 dBHelper = new DBHelper(DBHelper.ProviderType.Access, connectionString);
 
 
                 #region 修改mdb文件的属性
                 try
                 {
-                    if (!string.IsNullOrEmpty(mybd_path) && File.Exists(mybd_path))
+                    if (!string.IsNullOrEmpty(dbPath) && File.Exists(dbPath))
                     {
-                        FileInfo fileInfo = new FileInfo(mybd_path);
+                        FileInfo fileInfo = new FileInfo(dbPath);
                         fileInfo.Attributes = FileAttributes.Normal;
                     }
                 }

@@ -24,10 +24,10 @@ public class IBVManagerHandler : IHttpHandler, System.Web.SessionState.IRequires
 
     public void ProcessRequest(HttpContext context)
     {
-        string recievedString=string.Empty;
+        string receivedString=string.Empty;
         if (context.Request["name"] != null)
         {
-            recievedString = DecodeFromBase64String(context.Request["name"].ToString());
+            receivedString = DecodeFromBase64String(context.Request["name"].ToString());
         }
         DataExchangeCommand command = (DataExchangeCommand)Enum.Parse(typeof(DataExchangeCommand), context.Request["command"]);
         bool isConver = Convert.ToBoolean(context.Request["IsConver"]);
@@ -38,28 +38,28 @@ public class IBVManagerHandler : IHttpHandler, System.Web.SessionState.IRequires
                 result = SystemBackupHelper.Instance.SystemBackup();
                 break;
             case DataExchangeCommand.Restore:
-                SystemBackupHelper.Instance.SystemRestore(recievedString);
+                SystemBackupHelper.Instance.SystemRestore(receivedString);
                 break;
             case DataExchangeCommand.UpdateDataExport:
                 result = SystemUpdateHelper.Instance.UpdateDataExport();
                 break;
             case DataExchangeCommand.UpdateDataImport:
-                SystemUpdateHelper.Instance.UpdateDataImport(recievedString);
+                SystemUpdateHelper.Instance.UpdateDataImport(receivedString);
                 break;
             case DataExchangeCommand.CommentExport:
                 result = CommentDataExchange.Instance.Export();
                 break;
             case DataExchangeCommand.CommentImport:
-                CommentDataExchange.Instance.Import(isConver, recievedString);
+                CommentDataExchange.Instance.Import(isConver, receivedString);
                 break;
             case DataExchangeCommand.RemarkExport:
                 result = RemarkDataExchange.Instance.Export();
                 break;
             case DataExchangeCommand.RemarkImport:
-                RemarkDataExchange.Instance.Import(isConver, recievedString);
+                RemarkDataExchange.Instance.Import(isConver, receivedString);
                 break;
             case DataExchangeCommand.Del:
-                SystemUpdateHelper.Instance.DeleteImportFile(recievedString);
+                SystemUpdateHelper.Instance.DeleteImportFile(receivedString);
                 break;
         }
         context.Response.Write(result);

@@ -5,8 +5,8 @@ public class DataExchangeInfo
 {
     public string FileName
     {
-        set { m_fileName = value; }
-        get { return m_fileName; }
+        set { m_FileName = value; }
+        get { return m_FileName; }
     }
 
     public string CommandName
@@ -21,7 +21,7 @@ public class DataExchangeInfo
         get { return m_CommandText; }
     }
 
-    private string m_fileName = string.Empty;
+    private string m_FileName = string.Empty;
     private string m_CommandName = string.Empty;
     private string m_CommandText = string.Empty;
 }

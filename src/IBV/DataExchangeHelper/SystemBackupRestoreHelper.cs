@@ -138,7 +138,7 @@ public class SystemBackupHelper
                     throw new Exception("导入的数据版本必须小于或等于当前系统的版本");
                 }
                 temp_dir.Attributes = FileAttributes.Normal;
-                DeleteUserDate(DirectoryHelper.IBVPath);
+                DeleteUserData(DirectoryHelper.IBVPath);
                 CopyDirectory(restoretempPath, DirectoryHelper.IBVPath, true);
                 InterChangeLogger.Instance.WriteLog("系统还原");
             }
@@ -161,7 +161,7 @@ public class SystemBackupHelper
     /// 删除用户数据
     /// </summary>
     /// <param name="path"></param>
-    private void DeleteUserDate(string path)
+    private void DeleteUserData(string path)
     {
         DirectoryInfo di = new DirectoryInfo(path);
         string dataPath = Path.Combine(di.FullName, "App_Data//data.dat");

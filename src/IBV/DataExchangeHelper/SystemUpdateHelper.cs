@@ -61,7 +61,7 @@ public class SystemUpdateHelper
     /// 删除用户数据包
     /// </summary>
     /// <param name="di"></param>
-    private void DeleteUserDate(DirectoryInfo di)
+    private void DeleteUserData(DirectoryInfo di)
     {
         string dataPath = Path.Combine(di.FullName, Path.Combine("App_Data", "data.dat"));
         FileInfo dataFile = new FileInfo(dataPath);
@@ -334,8 +334,8 @@ public class SystemUpdateHelper
     {
         List<DataExchangeInfo> fileList = new List<DataExchangeInfo>();
         string destPath = DirectoryHelper.GetUpdateDataImportPath();
-        DirectoryInfo updatetempPath = new DirectoryInfo(destPath);
-        foreach (FileInfo file in updatetempPath.GetFiles())
+        DirectoryInfo directory = new DirectoryInfo(destPath);
+        foreach (FileInfo file in directory.GetFiles())
         {
             DataExchangeInfo dataInfo = new DataExchangeInfo();
             dataInfo.FileName = file.Name;
@@ -352,8 +352,8 @@ public class SystemUpdateHelper
     {
         List<DataExchangeInfo> fileList = new List<DataExchangeInfo>();
         string destPath = DirectoryHelper.GetUpdateDataExportPath();
-        DirectoryInfo updatetempPath = new DirectoryInfo(destPath);
-        foreach (FileInfo file in updatetempPath.GetFiles())
+        DirectoryInfo directory = new DirectoryInfo(destPath);
+        foreach (FileInfo file in directory.GetFiles())
         {
             DataExchangeInfo dataInfo = new DataExchangeInfo();
             dataInfo.FileName = file.Name;

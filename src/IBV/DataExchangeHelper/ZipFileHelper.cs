@@ -43,11 +43,11 @@ public class ZipFileHelper
     ///解压一个zip文件
     /// </summary>
     /// <param name="srcZipFile">源zip包</param>
-    /// <param name="destDircetory">目标目录</param>
+    /// <param name="destDirectory">目标目录</param>
     
-    public static bool DecompressDirectory(string srcZipFile, string destDircetory,DataExchangeKind kindType)
+    public static bool DecompressDirectory(string srcZipFile, string destDirectory,DataExchangeKind kindType)
     {
-        if (string.IsNullOrEmpty(srcZipFile) || string.IsNullOrEmpty(destDircetory))
+        if (string.IsNullOrEmpty(srcZipFile) || string.IsNullOrEmpty(destDirectory))
         {
             return false;
         }
@@ -57,10 +57,10 @@ public class ZipFileHelper
         {
             if (entry.FileName == "IdentInfo.xml")
             {
-                file.Entries.Extract(entry.FileName, Path.Combine(destDircetory, entry.FileName));
+                file.Entries.Extract(entry.FileName, Path.Combine(destDirectory, entry.FileName));
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
-                doc.Load(Path.Combine(destDircetory, entry.FileName));
+                doc.Load(Path.Combine(destDirectory, entry.FileName));
                 XmlNode node = doc.SelectSingleNode(".//IdentName");
                 if (node != null)
                 {
@@ -108,12 +108,12 @@ public class ZipFileHelper
         {
             foreach (C1ZipEntry entry in file.Entries)
             {
-                if (!IsEntryInsideDirectory(destDircetory, entry.FileName))
+                if (!IsEntryInsideDirectory(destDirectory, entry.FileName))
                 {
                     return false;
                 }
             }
-            C1Zip.ExtractFile(srcZipFile, destDircetory);
+            C1Zip.ExtractFile(srcZipFile, destDirectory);
         }
         catch (Exception ex)
         {
@@ -154,22 +154,22 @@ public class ZipFileHelper
         DBHelper dbhelper = IBVDBHelper.GetIBVDBHelper();
         if (exchangeKind.Equals(DataExchangeKind.CommentExchange))
         {
-            DataIdentInfo ident = DataIdentInfo.GetIdentInofByDBHelper(dbhelper, ZipFileHelper.Comment);
+            DataIdentInfo ident = DataIdentInfo.GetIdentInfoByDBHelper(dbhelper, ZipFileHelper.Comment);
             ident.Save(srcDirectory);
         }
         else if (exchangeKind.Equals(DataExchangeKind.RemarkExchange))
         {
-            DataIdentInfo ident = DataIdentInfo.GetIdentInofByDBHelper(dbhelper, ZipFileHelper.Remark);
+            DataIdentInfo ident = DataIdentInfo.GetIdentInfoByDBHelper(dbhelper, ZipFileHelper.Remark);
             ident.Save(srcDirectory);
         }
         else if (exchangeKind.Equals(DataExchangeKind.UpgradeExchange))
         {
-            DataIdentInfo ident = DataIdentInfo.GetIdentInofByDBHelper(dbhelper, ZipFileHelper.Upgrade);
+            DataIdentInfo ident = DataIdentInfo.GetIdentInfoByDBHelper(dbhelper, ZipFileHelper.Upgrade);
             ident.Save(srcDirectory);
         }
         else if (exchangeKind.Equals(DataExchangeKind.SystemExchange))
         {
-            DataIdentInfo ident = DataIdentInfo.GetIdentInofByDBHelper(dbhelper, ZipFileHelper.System);
+            DataIdentInfo ident = DataIdentInfo.GetIdentInfoByDBHelper(dbhelper, ZipFileHelper.System);
             ident.Save(srcDirectory);
         }
     }
