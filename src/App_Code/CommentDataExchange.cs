@@ -84,7 +84,7 @@ public class CommentDataExchange
         //产生随机数GUID
         Guid info = Guid.NewGuid();
         //意见导出信息打包的相对路径
-        string directoryPath = Path.Combine(DirectoryHelper.ServerPath, "Data//Comment");
+        string directoryPath = Path.Combine(DirectoryHelper.ServerPath, DirectoryHelper.COMEXPORTTEMP);
         directoryPath = Path.Combine(directoryPath, info.ToString());
         //如果该目录不存在，则创建
         if (!Directory.Exists(directoryPath))
@@ -110,7 +110,7 @@ public class CommentDataExchange
         }
 
         string fileName = string.Format("意见导出-{0}.zip", DateTime.Now.ToString("yyyyMMddHHmmss"));
-        string destPath = Path.Combine(DirectoryHelper.ServerPath, "Data//Comment");
+        string destPath = Path.Combine(DirectoryHelper.ServerPath, DirectoryHelper.COMEXPORTTEMP);
         fileName = Path.Combine(destPath, fileName);
 
         bool compressed = ZipFileHelper.CompressDirectory(directoryPath, fileName, DataExchangeKind.CommentExchange);
@@ -141,7 +141,7 @@ public class CommentDataExchange
         }
 
         Guid unzipResult = Guid.NewGuid();
-        string destinationPath = Path.Combine(DirectoryHelper.ServerPath, "Data//Comment");
+        string destinationPath = Path.Combine(DirectoryHelper.ServerPath, DirectoryHelper.COMIMPORTTEMP);
         try
         {
             zipFile = Path.Combine(destinationPath, Path.GetFileName(zipFile));
@@ -426,7 +426,7 @@ public class CommentDataExchange
         DBHelper ibvDBHelper = IBVDBHelper.GetIBVDBHelper();
         try
         { 
-            string strSql = string.Format("select * from Comments");
+            string strSql = "select * from Comments";
             DataTable dbComs = ibvDBHelper.ExecuteDataTable(strSql);
 
 
@@ -519,7 +519,7 @@ public class CommentDataExchange
         DBHelper ibvDBHelper = IBVDBHelper.GetIBVDBHelper();
         try
         {
-            string strSql = string.Format("select * from Refcattachs");
+            string strSql = "select * from Refcattachs";
             DataTable dbComs = ibvDBHelper.ExecuteDataTable(strSql);
 
 
@@ -688,7 +688,7 @@ public class CommentDataExchange
                 com.ccontent,
                 com.refcattach,
             EscapeSql(com.ID));
-            int flag = ibvDBHelper.ExecuteNonQuery(strSql);
+            ibvDBHelper.ExecuteNonQuery(strSql);
             return true;
         }
         catch
@@ -746,8 +746,7 @@ public class CommentDataExchange
                 Directory.CreateDirectory(attDirectory);
             }
 
-            string tempAttPath = tempDirectory;
-            string[] attFronts = Directory.GetFiles(tempAttPath, string.Format("COM-{0}-{1}-{2}-{3}*", com.modelic, com.sendid, com.diyear, com.seqnum));
+            string[] attFronts = Directory.GetFiles(tempDirectory, string.Format("COM-{0}-{1}-{2}-{3}*", com.modelic, com.sendid, com.diyear, com.seqnum));
             foreach (string file in attFronts)
             {
                 string destFile = Path.Combine(attDirectory, Path.GetFileName(file));

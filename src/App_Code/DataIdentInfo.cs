@@ -45,12 +45,11 @@ public class DataIdentInfo
 
     public static DataIdentInfo GetIdentInfoByDBHelper(DBHelper dbHelper, string identName)
     {
-        DBHelper helper = dbHelper;
         DataIdentInfo ident = new DataIdentInfo();
         try
         {
-            string sql = string.Format("select * from Version");
-            System.Data.DataTable dt = helper.ExecuteDataTable(sql);
+            string sql = "select * from Version";
+            System.Data.DataTable dt = dbHelper.ExecuteDataTable(sql);
             foreach (System.Data.DataRow row in dt.Rows)
             {
                 ident.MdbVersion = row["Version"] == DBNull.Value
@@ -64,9 +63,9 @@ public class DataIdentInfo
         }
         finally
         {
-            if (helper != null)
+            if (dbHelper != null)
             {
-                helper.Dispose();
+                dbHelper.Dispose();
             }
         }
     }

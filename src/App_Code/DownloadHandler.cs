@@ -34,8 +34,8 @@ public class DownloadHandler : IHttpHandler
         string filePath = string.Empty;
         if (request["DataExchangeKind"] != null)
         {
-            dataExchangeKind = request["DataExchangeKind"].ToString();
-            fileName = request["FileName"].ToString();
+            dataExchangeKind = request["DataExchangeKind"];
+            fileName = request["FileName"];
             filePath = Path.Combine(context.Server.MapPath(context.Request.ApplicationPath), DirectoryHelper.GetZIPPath(dataExchangeKind, Path.GetFileName(fileName)));
         }
 
@@ -73,7 +73,7 @@ public class DownloadHandler : IHttpHandler
             response.ContentType = "application/octet-stream";
 
             response.AddHeader("Content-Disposition", "attachment;filename=" +
-                                HttpUtility.UrlEncode((Encoding.GetEncoding(65001)).GetBytes(Path.GetFileName(fileName))));
+                                HttpUtility.UrlEncode(Encoding.UTF8.GetBytes(Path.GetFileName(fileName))));
 
             iStream.Position = iStart;
             dataToRead = dataToRead - iStart;

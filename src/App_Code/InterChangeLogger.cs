@@ -39,7 +39,7 @@ public class InterChangeLogger
 
         if (!System.IO.File.Exists(m_LogPath))
         {
-            string docText = "<?xml version=\"1.0\" encoding=\"" + "UTF-8" + "\" ?>\n";
+            string docText = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\n";
             docText += "<?xml-stylesheet type=\"text/xsl\" href=\"Logger.xslt\"?>";
             docText += "<Log></Log>";
             doc.LoadXml(docText);

@@ -58,7 +58,7 @@ public class RemarkDataExchange
                                     new XElement("Remark", RemarkEles.ToArray())
                                         );
         Guid id = Guid.NewGuid();
-        string exportTempPath = Path.Combine(DirectoryHelper.ServerPath, "Data//Remark");
+        string exportTempPath = Path.Combine(DirectoryHelper.ServerPath, DirectoryHelper.REMARKEXPORTTEMP);
         exportTempPath = Path.Combine(exportTempPath, id.ToString());
 
         if (!Directory.Exists(exportTempPath))
@@ -68,7 +68,7 @@ public class RemarkDataExchange
 
         root.Save(Path.Combine(exportTempPath, REMARKEXPORTINFO));
         string fileName = string.Format("备注导出-{0}.zip", DateTime.Now.ToString("yyyyMMddHHmmss"));
-        fileName = Path.Combine(Path.Combine(DirectoryHelper.ServerPath, "Data//Remark"), fileName);
+        fileName = Path.Combine(Path.Combine(DirectoryHelper.ServerPath, DirectoryHelper.REMARKEXPORTTEMP), fileName);
 
         bool compressed = ZipFileHelper.CompressDirectory(exportTempPath, fileName, DataExchangeKind.RemarkExchange);
 
@@ -97,7 +97,7 @@ public class RemarkDataExchange
         }
 
         Guid id = Guid.NewGuid();
-        string importTempPath = Path.Combine(DirectoryHelper.ServerPath, "Data//Remark");
+        string importTempPath = Path.Combine(DirectoryHelper.ServerPath, DirectoryHelper.REMARKIMPORTTEMP);
         try
         {
             zipFile = Path.Combine(importTempPath, Path.GetFileName(zipFile));
@@ -266,7 +266,7 @@ public class RemarkDataExchange
         DBHelper dbHelper = IBVDBHelper.GetIBVDBHelper();
         try
         {
-            string sql = string.Format("select * from Remark");
+            string sql = "select * from Remark";
             DataTable dt = dbHelper.ExecuteDataTable(sql);
 
             foreach (DataRow row in dt.Rows)

@@ -27,7 +27,7 @@ public class IBVManagerHandler : IHttpHandler, System.Web.SessionState.IRequires
         string receivedString=string.Empty;
         if (context.Request["name"] != null)
         {
-            receivedString = DecodeFromBase64String(context.Request["name"].ToString());
+            receivedString = DecodeFromBase64String(context.Request["name"]);
         }
         DataExchangeCommand command = (DataExchangeCommand)Enum.Parse(typeof(DataExchangeCommand), context.Request["command"]);
         bool isConver = Convert.ToBoolean(context.Request["IsConver"]);

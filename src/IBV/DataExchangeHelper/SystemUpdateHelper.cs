@@ -263,12 +263,12 @@ public class SystemUpdateHelper
      /// </summary>
     private void UpdateDataBase()
     {
-        IBVService.DBHelper dbhelper = IBVService.IBVDBHelper.GetIBVDBHelper(DataExchangeKind.SystemExchange+"-"+"data.dat");
+        IBVService.DBHelper dbhelper = IBVService.IBVDBHelper.GetIBVDBHelper(DataExchangeKind.SystemExchange + "-data.dat");
         //导入更新时用于缓存数据的表
         DataTable table = null;
         try
         {
-            string selectCmd = string.Format("select DMC,Directory from DMCDirectory");
+            string selectCmd = "select DMC,Directory from DMCDirectory";
             table = dbhelper.ExecuteDataTable(selectCmd);
         }
         finally
@@ -296,7 +296,7 @@ public class SystemUpdateHelper
 
         }
         //删除此时的缓存数据文件
-        string dataDatPath = Path.Combine(DirectoryHelper.IBVPath, "App_Data//"+DataExchangeKind.SystemExchange+"-" + "data.dat");
+        string dataDatPath = Path.Combine(DirectoryHelper.IBVPath, "App_Data//" + DataExchangeKind.SystemExchange + "-data.dat");
         Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(dataDatPath);
     }
 

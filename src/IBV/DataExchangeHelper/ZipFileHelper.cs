@@ -32,7 +32,7 @@ public class ZipFileHelper
         {
             C1Zip.CompressFolder(srcDirectory, targetZipFile);
         }
-        catch (Exception ex)
+        catch (Exception)
         {
             return false;
         }
@@ -55,7 +55,7 @@ public class ZipFileHelper
         bool isValidate = false;
         foreach (C1ZipEntry entry in file.Entries)
         {
-            if (entry.FileName == "IdentInfo.xml")
+            if (entry.FileName == DataIdentInfo.IDENTINFONAME)
             {
                 file.Entries.Extract(entry.FileName, Path.Combine(destDirectory, entry.FileName));
                 XmlDocument doc = new XmlDocument();
@@ -115,7 +115,7 @@ public class ZipFileHelper
             }
             C1Zip.ExtractFile(srcZipFile, destDirectory);
         }
-        catch (Exception ex)
+        catch (Exception)
         {
             return false;
         }
