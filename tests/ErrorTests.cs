@@ -80,6 +80,41 @@ public class ErrorTests
         }
     }
 
+    [Theory]
+    [InlineData("CommentImport", "Data/Comment", "Comments", "CommentType", "CommentExportInfo.xml", "<DataList><Comments><RowItem><ID>C9</ID></RowItem></Comments></DataList>", "导入意见失败！")]
+    [InlineData("RemarkImport", "Data/Remark", "Remark", "RemarkType", "RemarkExportInfo.xml", "<DataList><Remark><RowItem><RemarkCode>R9</RemarkCode></RowItem></Remark></DataList>", "导入备注失败！")]
+    public void ADeleteErrorFailsTheRecovery(string method, string folder, string table, string kind, string info, string rows, string message)
+    {
+        string package = m_Site.Package(folder, "删除失败.zip", "IdentInfo.xml", Site.Ident(kind), info, rows);
+        m_Site.Sql("delete from " + table);
+        m_Site.Service(method, package);
+        m_Site.Sql("create trigger refuse before delete on " + table + " begin select raise(abort, 'refused'); end");
+        try
+        {
+            Assert.Contains(message, m_Site.Service(method, package, true, HttpStatusCode.InternalServerError));
+            Assert.Single(m_Site.Sql("select * from " + table));
+        }
+        finally
+        {
+            m_Site.Sql("drop trigger refuse; delete from " + table);
+        }
+    }
+
+    [Fact]
+    public void AMissingDataFileIsReportedAsSuch()
+    {
+        string data = Path.Combine(m_Site.Root, "App_Data");
+        Directory.Move(data, data + ".moved");
+        try
+        {
+            Assert.Contains("Unable to open the database file", m_Site.Get("IBVManager.aspx?command=RemarkExport").Content.ReadAsStringAsync().Result);
+        }
+        finally
+        {
+            Directory.Move(data + ".moved", data);
+        }
+    }
+
     [Fact]
     public void AnEmptyFileNameImportsNothing()
     {

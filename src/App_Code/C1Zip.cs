@@ -27,9 +27,15 @@ public class C1Zip
     public static void CompressFile(string sourceFile, string zipFile, string password)
     {
         C1ZipFile z = new C1ZipFile(zipFile, true);
-        z.Password = password;
-        z.Entries.Add(sourceFile);
-        z.Close();
+        try
+        {
+            z.Password = password;
+            z.Entries.Add(sourceFile);
+        }
+        finally
+        {
+            z.Close();
+        }
     }
     /// <summary>
     /// 压缩指定文件夹.
@@ -49,9 +55,15 @@ public class C1Zip
     public static void CompressFolder(string path, string zipFile, string password)
     {
         C1ZipFile z = new C1ZipFile(zipFile, true);
-        z.Password = password;
-        z.Entries.AddFolder(path, "*.*", true);
-        z.Close();
+        try
+        {
+            z.Password = password;
+            z.Entries.AddFolder(path, "*.*", true);
+        }
+        finally
+        {
+            z.Close();
+        }
     }
     /// <summary>
     /// 以流的形式返回压缩后的单个文件的流.
@@ -85,16 +97,22 @@ public class C1Zip
         string sourceFile = Path.GetTempFileName();
         string zipFile = Path.GetTempFileName();
 
-        File.WriteAllBytes(sourceFile, data);
-        CompressFile(sourceFile, zipFile, password);
-        byte[] zipByte = File.ReadAllBytes(zipFile);
-
+        byte[] zipByte;
         try
         {
-            File.Delete(sourceFile);
-            File.Delete(zipFile);
+            File.WriteAllBytes(sourceFile, data);
+            CompressFile(sourceFile, zipFile, password);
+            zipByte = File.ReadAllBytes(zipFile);
         }
-        catch { }
+        finally
+        {
+            try
+            {
+                File.Delete(sourceFile);
+                File.Delete(zipFile);
+            }
+            catch { }
+        }
 
         return zipByte;
     }
@@ -120,9 +138,15 @@ public class C1Zip
     {
         C1.C1Zip.C1ZipFile z = new C1.C1Zip.C1ZipFile();
         z.Open(zipFile);
-        z.Password = password;
-        z.Entries.ExtractFolder(path);
-        z.Close();
+        try
+        {
+            z.Password = password;
+            z.Entries.ExtractFolder(path);
+        }
+        finally
+        {
+            z.Close();
+        }
     }
     /// <summary>
     /// 以流的形式返回解压后的文件数据流.
@@ -155,35 +179,40 @@ public class C1Zip
     public static byte[] ExtractStream(byte[] compress, string password)
     {
         string zipFile = Path.GetTempFileName();
-        File.WriteAllBytes(zipFile, compress);
-
         string path = Path.GetTempPath() + Path.GetRandomFileName();
-        if (Directory.Exists(path))
-        {
-            Directory.Delete(path, true);
-        }
-        Directory.CreateDirectory(path);
-
-        ExtractFile(zipFile, path, password);
-
-        //Get File
-        string[] files = Directory.GetFiles(path);
         byte[] sourceByte;
-        if (files.Length > 0)
-        {
-            sourceByte = File.ReadAllBytes(files[0]);
-        }
-        else
-        {
-            sourceByte = null;
-        }
-
         try
         {
-            File.Delete(zipFile);
-            Directory.Delete(path, true);
+            File.WriteAllBytes(zipFile, compress);
+
+            if (Directory.Exists(path))
+            {
+                Directory.Delete(path, true);
+            }
+            Directory.CreateDirectory(path);
+
+            ExtractFile(zipFile, path, password);
+
+            //Get File
+            string[] files = Directory.GetFiles(path);
+            if (files.Length > 0)
+            {
+                sourceByte = File.ReadAllBytes(files[0]);
+            }
+            else
+            {
+                sourceByte = null;
+            }
         }
-        catch { }
+        finally
+        {
+            try
+            {
+                File.Delete(zipFile);
+                Directory.Delete(path, true);
+            }
+            catch { }
+        }
         return sourceByte;
     }
     /// <summary>
@@ -194,10 +223,16 @@ public class C1Zip
     public static void ExtractBytes(byte[] compress, string path)
     {
         string zipFile = Path.GetTempFileName();
-        File.WriteAllBytes(zipFile, compress);
-        ExtractFile(zipFile, path);
-        try { File.Delete(zipFile); }
-        catch { }
+        try
+        {
+            File.WriteAllBytes(zipFile, compress);
+            ExtractFile(zipFile, path);
+        }
+        finally
+        {
+            try { File.Delete(zipFile); }
+            catch { }
+        }
     }
     /// <summary>
     /// 解压字节流，直接解压至文件夹.
@@ -207,11 +242,16 @@ public class C1Zip
     public static void ExtractBytes(byte[] compress, string path, string password)
     {
         string zipFile = Path.GetTempFileName();
-        File.WriteAllBytes(zipFile, compress);
-        ExtractFile(zipFile, path, password);
-        try { File.Delete(zipFile); }
-        catch { }
-        
+        try
+        {
+            File.WriteAllBytes(zipFile, compress);
+            ExtractFile(zipFile, path, password);
+        }
+        finally
+        {
+            try { File.Delete(zipFile); }
+            catch { }
+        }
     }
     #endregion
 
@@ -224,19 +264,25 @@ public class C1Zip
     {
         // Open zip file
         C1ZipFile zip = new C1ZipFile(zipFile);
-
-        // Get count
-        if (zip.Entries.Count == 0) return false;
-
-        // Check password
-        // If this flag is set and there is no password specified and no
-        // password handler is assigned to the PasswordNeeded event, then 
-        // an exception will be thrown when trying to access the entry.
-        if ((zip.Entries[0].IsEncrypted))
+        try
         {
-            return true;
-        }
+            // Get count
+            if (zip.Entries.Count == 0) return false;
 
-        return false;
+            // Check password
+            // If this flag is set and there is no password specified and no
+            // password handler is assigned to the PasswordNeeded event, then 
+            // an exception will be thrown when trying to access the entry.
+            if ((zip.Entries[0].IsEncrypted))
+            {
+                return true;
+            }
+
+            return false;
+        }
+        finally
+        {
+            zip.Close();
+        }
     }
 }

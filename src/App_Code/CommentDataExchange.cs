@@ -228,7 +228,10 @@ public class CommentDataExchange
                 {
                     foreach (CommentElement comele in commentDic.Values)
                     {
-                        DeleteComment(comele);
+                        if (!DeleteComment(comele))
+                        {
+                            throw new Exception("导入意见失败！");
+                        }
                     }
                 }
 
@@ -561,10 +564,6 @@ public class CommentDataExchange
             {
                 return true;
             }
-            return false;
-        }
-        catch
-        {
             return false;
         }
         finally

@@ -43,6 +43,7 @@ namespace IBVService
                     }
                 }
                 catch { }
+                throw;
             }
 
             return dBHelper;
@@ -87,6 +88,7 @@ namespace IBVService
                     }
                 }
                 catch { }
+                throw;
             }
 
             return dBHelper;
@@ -130,7 +132,7 @@ namespace IBVService
                     }
                 }
                 catch { }
-
+                throw;
             }
 
             return dBHelper;

@@ -134,7 +134,10 @@ public class RemarkDataExchange
                 {
                     foreach (RemarkElement item in items)
                     {
-                        DeleteRemark(item);
+                        if (!DeleteRemark(item))
+                        {
+                            throw new Exception("导入备注失败！");
+                        }
                     }
                 }
                 foreach (RemarkElement item in items)
@@ -198,10 +201,6 @@ public class RemarkDataExchange
             {
                 return false;
             }
-        }
-        catch
-        {
-            return false;
         }
         finally
         {

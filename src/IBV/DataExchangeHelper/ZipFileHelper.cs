@@ -52,74 +52,81 @@ public class ZipFileHelper
             return false;
         }
         C1ZipFile file = new C1ZipFile(srcZipFile);
-        bool isValidate = false;
-        foreach (C1ZipEntry entry in file.Entries)
+        try
         {
-            if (entry.FileName == DataIdentInfo.IDENTINFONAME)
+            bool isValidate = false;
+            foreach (C1ZipEntry entry in file.Entries)
             {
-                file.Entries.Extract(entry.FileName, Path.Combine(destDirectory, entry.FileName));
-                XmlDocument doc = new XmlDocument();
-                doc.XmlResolver = null;
-                doc.Load(Path.Combine(destDirectory, entry.FileName));
-                XmlNode node = doc.SelectSingleNode(".//IdentName");
-                if (node != null)
+                if (entry.FileName == DataIdentInfo.IDENTINFONAME)
                 {
-                    if(!string.IsNullOrEmpty(node.InnerText))
+                    file.Entries.Extract(entry.FileName, Path.Combine(destDirectory, entry.FileName));
+                    XmlDocument doc = new XmlDocument();
+                    doc.XmlResolver = null;
+                    doc.Load(Path.Combine(destDirectory, entry.FileName));
+                    XmlNode node = doc.SelectSingleNode(".//IdentName");
+                    if (node != null)
                     {
-                        if (kindType == DataExchangeKind.CommentExchange)
+                        if(!string.IsNullOrEmpty(node.InnerText))
                         {
-                            if (node.InnerText == ZipFileHelper.Comment)
+                            if (kindType == DataExchangeKind.CommentExchange)
                             {
-                                isValidate = true;
-                                break;
+                                if (node.InnerText == ZipFileHelper.Comment)
+                                {
+                                    isValidate = true;
+                                    break;
+                                }
                             }
-                        }
-                        else if (kindType == DataExchangeKind.RemarkExchange)
-                        {
-                            if (node.InnerText == ZipFileHelper.Remark)
+                            else if (kindType == DataExchangeKind.RemarkExchange)
                             {
-                                isValidate = true;
-                                break;
+                                if (node.InnerText == ZipFileHelper.Remark)
+                                {
+                                    isValidate = true;
+                                    break;
+                                }
                             }
-                        }
-                        else if (kindType == DataExchangeKind.UpgradeExchange)
-                        {
-                            if (node.InnerText == ZipFileHelper.Upgrade)
+                            else if (kindType == DataExchangeKind.UpgradeExchange)
                             {
-                                isValidate = true;
-                                break;
+                                if (node.InnerText == ZipFileHelper.Upgrade)
+                                {
+                                    isValidate = true;
+                                    break;
+                                }
                             }
-                        }
-                        else if (kindType == DataExchangeKind.SystemExchange)
-                        {
-                            if (node.InnerText == ZipFileHelper.System)
+                            else if (kindType == DataExchangeKind.SystemExchange)
                             {
-                                isValidate = true;
-                                break;
+                                if (node.InnerText == ZipFileHelper.System)
+                                {
+                                    isValidate = true;
+                                    break;
+                                }
                             }
                         }
                     }
                 }
             }
-        }
-        if (!isValidate)
-            return false;
-        try
-        {
-            foreach (C1ZipEntry entry in file.Entries)
+            if (!isValidate)
+                return false;
+            try
             {
-                if (!IsEntryInsideDirectory(destDirectory, entry.FileName))
+                foreach (C1ZipEntry entry in file.Entries)
                 {
-                    return false;
+                    if (!IsEntryInsideDirectory(destDirectory, entry.FileName))
+                    {
+                        return false;
+                    }
                 }
+                C1Zip.ExtractFile(srcZipFile, destDirectory);
             }
-            C1Zip.ExtractFile(srcZipFile, destDirectory);
+            catch (Exception)
+            {
+                return false;
+            }
+            return true;
         }
-        catch (Exception)
+        finally
         {
-            return false;
+            file.Close();
         }
-        return true;
 
 
     }
