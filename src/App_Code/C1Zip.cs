@@ -222,17 +222,7 @@ public class C1Zip
     /// <param name="path">解压的路径.</param>
     public static void ExtractBytes(byte[] compress, string path)
     {
-        string zipFile = Path.GetTempFileName();
-        try
-        {
-            File.WriteAllBytes(zipFile, compress);
-            ExtractFile(zipFile, path);
-        }
-        finally
-        {
-            try { File.Delete(zipFile); }
-            catch { }
-        }
+        ExtractBytes(compress, path, "");
     }
     /// <summary>
     /// 解压字节流，直接解压至文件夹.
