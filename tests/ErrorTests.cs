@@ -63,9 +63,15 @@ public class ErrorTests
         Assert.False(File.Exists(m_Site.App("Data/Remark/越界.txt")));
     }
 
+    /// <summary>导入方法、包所在文件夹、表、包类型、数据文件、一行数据、失败信息</summary>
+    public static readonly TheoryData<string, string, string, string, string, string, string> OneRowPackages = new TheoryData<string, string, string, string, string, string, string>
+    {
+        { "CommentImport", "Data/Comment", "Comments", "CommentType", "CommentExportInfo.xml", "<DataList><Comments><RowItem><ID>C9</ID></RowItem></Comments></DataList>", "导入意见失败！" },
+        { "RemarkImport", "Data/Remark", "Remark", "RemarkType", "RemarkExportInfo.xml", "<DataList><Remark><RowItem><RemarkCode>R9</RemarkCode></RowItem></Remark></DataList>", "导入备注失败！" },
+    };
+
     [Theory]
-    [InlineData("CommentImport", "Data/Comment", "Comments", "CommentType", "CommentExportInfo.xml", "<DataList><Comments><RowItem><ID>C9</ID></RowItem></Comments></DataList>", "导入意见失败！")]
-    [InlineData("RemarkImport", "Data/Remark", "Remark", "RemarkType", "RemarkExportInfo.xml", "<DataList><Remark><RowItem><RemarkCode>R9</RemarkCode></RowItem></Remark></DataList>", "导入备注失败！")]
+    [MemberData(nameof(OneRowPackages))]
     public void AnInsertErrorFailsTheImport(string method, string folder, string table, string kind, string info, string rows, string message)
     {
         string package = m_Site.Package(folder, "插入失败.zip", "IdentInfo.xml", Site.Ident(kind), info, rows);
@@ -81,8 +87,7 @@ public class ErrorTests
     }
 
     [Theory]
-    [InlineData("CommentImport", "Data/Comment", "Comments", "CommentType", "CommentExportInfo.xml", "<DataList><Comments><RowItem><ID>C9</ID></RowItem></Comments></DataList>", "导入意见失败！")]
-    [InlineData("RemarkImport", "Data/Remark", "Remark", "RemarkType", "RemarkExportInfo.xml", "<DataList><Remark><RowItem><RemarkCode>R9</RemarkCode></RowItem></Remark></DataList>", "导入备注失败！")]
+    [MemberData(nameof(OneRowPackages))]
     public void ADeleteErrorFailsTheRecovery(string method, string folder, string table, string kind, string info, string rows, string message)
     {
         string package = m_Site.Package(folder, "删除失败.zip", "IdentInfo.xml", Site.Ident(kind), info, rows);
